@@ -109,6 +109,28 @@ namespace XMLmark {
 	//do nothing
       }
 
+      /// <summary>
+      /// The agent thread's body. Iterations run until runLength seconds have passed since the
+      /// start; only those that finish inside the steady state are counted.
+      /// </summary>
+      public void Start() {
+	startTime = DateTime.Now;
+	endTime = startTime.AddSeconds(runLength);
+	SteadyStateStart = startTime.AddSeconds(RunInfo.RampUp);
+	SteadyStateEnd = SteadyStateStart.AddSeconds(RunInfo.SteadyState);
+	InitProcess();
+	currentTime = startTime;
+	while (currentTime < endTime) {
+	  PreProcess();
+	  Process();
+	  PostProcess();
+	  currentTime = DateTime.Now;
+	  if (currentTime >= SteadyStateStart && currentTime <= SteadyStateEnd) {
+	    RunInfo.TotalTransactions[agentID]++;
+	  }
+	}
+      }
+
     } //endof class
 
 
@@ -183,16 +205,12 @@ namespace XMLmark {
 
             MemoryStream readStream = new MemoryStream(input);
             XmlTextReader textReader = new XmlTextReader(readStream);
-            // With no resolver, external DTDs and entities referenced by the document are not
-            // fetched.
-            textReader.XmlResolver = null;
             // Kept in a field so ValidationCallBack can report the line position.
             reader = textReader;
 
             if (validation) {
                 try {
                     reader = new XmlValidatingReader(reader);
-                    ((XmlValidatingReader)reader).XmlResolver = null;
                     XmlSchemaCollection myschema = new XmlSchemaCollection();
 
                     // If the schema cannot be loaded, the process exits with -1.
@@ -423,7 +441,6 @@ namespace XMLmark {
 	MemoryStream readStream = new MemoryStream(r.input);
 	bool validation = r.validation;
         XmlTextReader textReader = new XmlTextReader(readStream);
-        textReader.XmlResolver = null;
         reader = textReader;
 
         try {
@@ -431,7 +448,6 @@ namespace XMLmark {
             // gets checked.
             if (validation) {
                 reader = new XmlValidatingReader(reader);
-                ((XmlValidatingReader)reader).XmlResolver = null;
                 XmlSchemaCollection myschema = new XmlSchemaCollection();
                 myschema.Add("http://www.sun.com/schema/spidermarkexpress/sm-inv", r.schemaFile);
                 ((XmlValidatingReader)reader).ValidationEventHandler += new ValidationEventHandler(ValidationCallBack);

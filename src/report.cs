@@ -20,7 +20,7 @@ namespace XMLmark {
 	
             String dateStr = Util.GetFormatedCurrentDate(Util.DATEFORMAT);
             // The timestamp gives each run its own summary file.
-            path=RunInfo.OutputDir + "\\"+RunInfo.OutputFilePrefix+"_C#_"+dateStr;
+            path=RunInfo.OutputDir + Path.DirectorySeparatorChar+RunInfo.OutputFilePrefix+"_C#_"+dateStr;
         FileStream freport = new FileStream(path,FileMode.Create);
         StreamWriter wreport = new StreamWriter(freport);
 	    RunInfo.Print(wreport);
@@ -28,7 +28,7 @@ namespace XMLmark {
 	            
             Console.WriteLine ("Output can be found at <{0}>", path);
             
-	   path=RunInfo.OutputDir + "\\XmlMark_C#_Results.dat";
+	   path=RunInfo.OutputDir + Path.DirectorySeparatorChar + "XmlMark_C#_Results.dat";
 
         FileInfo rawReport= new FileInfo(path);
         // The CSV file is appended to on every run and gets its header only when it did not exist
