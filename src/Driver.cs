@@ -21,6 +21,7 @@ namespace XMLmark {
             
 	    // RunInfo must be filled before AgentController reads the agent count and run times. The
 	    // report runs only after every agent has finished.
+	    RunInfo.Default();
 	    RunInfo.Init(confProp);
 
 	    AgentController manager = new AgentController();

@@ -149,7 +149,7 @@ namespace XMLmark {
 		Console.WriteLine ("<Debug> Name = {0}, Value = {1}", name, data);
 	}
 	public static bool isDataNull(String data) {
-		if(data == null) {
+		if(data == null || data.Equals("")) {
 			return true;
 		}
 		return false;

@@ -70,6 +70,14 @@ namespace XMLmark {
             Assert.Equal(3, rows.Length);
             Assert.StartsWith("NumAgents", rows[0]);
             Assert.All(rows.Skip(1), row => Assert.StartsWith("02, 50, 50, 50, 50, 20, 20, 50, ", row));
+
+            // A config without Agents runs with the default of one agent.
+            dir = TempDir();
+            config = WriteConfig(dir, Document, "1", "50", Schema);
+            File.WriteAllLines(config, File.ReadAllLines(config).Where(line => !line.StartsWith("Agents=")));
+            run = Run(dir, config);
+            Assert.Equal(0, run.code);
+            Assert.Contains("Agents                = 1", File.ReadAllText(Directory.GetFiles(dir, "XmlMark_C#_2*").Single()));
         }
 
         [Fact]
