@@ -222,13 +222,13 @@ namespace XMLmark {
 	  xmlList = new XmlInfo[XMLDocCount];
 	  for(int i=0; i< XMLDocCount; i++) {
 		// Document keys are numbered from 1 in the CONFIG section, so XML_FILE_1 fills xmlList[0].
-		String seccionName = "XML_FILE_"+Convert.ToString((i+1),10);
-		if(isDataNull(prop.GetValue ("CONFIG", seccionName))) {
-		    Console.WriteLine("{0} is invalid. Please check the config file and rerun", seccionName);
+		String keyName = "XML_FILE_"+Convert.ToString((i+1),10);
+		if(isDataNull(prop.GetValue ("CONFIG", keyName))) {
+		    Console.WriteLine("{0} is invalid. Please check the config file and rerun", keyName);
 		    System.Environment.Exit(-1);
 		}
 		// Each file is read fully into memory here, before any agent starts.
-		XmlInfo info = new XmlInfo(prop.GetValue ("CONFIG", seccionName));
+		XmlInfo info = new XmlInfo(prop.GetValue ("CONFIG", keyName));
 		xmlList[i] = info;
 	  }
 	

@@ -259,13 +259,13 @@ namespace XMLmark {
             // its children. If either is absent, the search runs past the last sibling and throws.
             XmlElement rootElement = doc.DocumentElement;
 
-            XmlNode tmpMaster = rootElement.FirstChild;
-            while (tmpMaster.NodeType != XmlNodeType.Element  ||
-                    tmpMaster.Name != "Header") {
-                    tmpMaster = tmpMaster.NextSibling;
+            XmlNode header = rootElement.FirstChild;
+            while (header.NodeType != XmlNodeType.Element  ||
+                    header.Name != "Header") {
+                    header = header.NextSibling;
             }
 
-            XmlNode lineItemCount = tmpMaster.LastChild;
+            XmlNode lineItemCount = header.LastChild;
             while (lineItemCount.NodeType != XmlNodeType.Element ||
                      lineItemCount.Name != "LineItemCountValue") {
                         lineItemCount = lineItemCount.PreviousSibling;
@@ -274,7 +274,7 @@ namespace XMLmark {
             // The result is truncated: 50% of 7 line items selects 3.
             int selectp = (int)((rParams.selectPercent/100f)*tot);
 
-            XmlNode node = tmpMaster.NextSibling;
+            XmlNode node = header.NextSibling;
             // Only LineItem siblings after Header count toward selectp. The loop also stops when
             // the siblings run out.
             for(int cnt=0; cnt<selectp && node!=null; node = node.NextSibling) {
@@ -296,13 +296,13 @@ namespace XMLmark {
 
             XmlElement rootElement = doc.DocumentElement;
 
-            XmlNode tmpMaster = rootElement.FirstChild;
-            while (tmpMaster.NodeType != XmlNodeType.Element  ||
-                    tmpMaster.Name != "Header") {
-                    tmpMaster = tmpMaster.NextSibling;
+            XmlNode header = rootElement.FirstChild;
+            while (header.NodeType != XmlNodeType.Element  ||
+                    header.Name != "Header") {
+                    header = header.NextSibling;
             }
 
-            XmlNode lineItemCount = tmpMaster.LastChild;
+            XmlNode lineItemCount = header.LastChild;
             while (lineItemCount.NodeType != XmlNodeType.Element ||
                      lineItemCount.Name != "LineItemCountValue") {
                         lineItemCount = lineItemCount.PreviousSibling;
@@ -313,7 +313,7 @@ namespace XMLmark {
             int contentModp = (int)((rParams.contentModPercent/100f)*tot);
             int structModp = (int)((rParams.structModPercent/100f)*tot);
 
-            XmlNode node = tmpMaster.NextSibling;
+            XmlNode node = header.NextSibling;
             for(int cnt=0; cnt<contentModp && node!=null; node = node.NextSibling) {
                 if(node.NodeType == XmlNodeType.Element &&
                      node.Name == "LineItem") {
@@ -332,11 +332,11 @@ namespace XMLmark {
                 // The node right after Header serves as the template LineItem, and its first
                 // child's text as its number. It is captured before the removals so it can still
                 // be cloned once detached.
-                XmlNode sampleLineItem = tmpMaster.NextSibling;
+                XmlNode sampleLineItem = header.NextSibling;
                 XmlNode sampleLineItemNumberNode = sampleLineItem.FirstChild;
                 Int32 lineItemNumber = Convert.ToInt32(sampleLineItemNumberNode.FirstChild.InnerText);
 
-                node = tmpMaster.NextSibling;
+                node = header.NextSibling;
                 // Removes the first structModp LineItems. This needs at least that many LineItem
                 // siblings after Header.
                 for(int cnt=0; cnt<structModp; ) {
