@@ -30,7 +30,7 @@ namespace XMLmark {
         /// </summary>
         public String GetValue (String Section, String Key) {
 	    StringBuilder temp = new StringBuilder(255);
-	    int i = GetPrivateProfileString(Section, Key, "", temp, 255, path);
+	    GetPrivateProfileString(Section, Key, "", temp, 255, path);
 	    return temp.ToString();
     	}	        
     }//endof class

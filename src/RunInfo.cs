@@ -66,7 +66,7 @@ namespace XMLmark {
             // Transactions per second of steady-state time, e.g. 600 transactions over 20 seconds
             // gives 30. SteadyState 0 yields infinity or NaN rather than an exception, since this
             // is float division.
-            Throughput = (float) totalTrx / (float)(SteadyState);
+            Throughput = (float) totalTrx / SteadyState;
 	    Console.WriteLine ("Transactions per second = {0:00.00000}", Throughput);
 	}
 	
@@ -232,9 +232,8 @@ namespace XMLmark {
 		xmlList[i] = info;
 	  }
 	
-      TransactionWeight[] temp = {new TransactionWeight("PullParser", XmlModel.PullParser, PullParserUsage),
+      trxMix = new TransactionWeight[] {new TransactionWeight("PullParser", XmlModel.PullParser, PullParserUsage),
                   new TransactionWeight("DOM", XmlModel.DOM, DOMUsage)};
-      trxMix = temp;
 	  Array.Sort(trxMix);
       //Update weight with the multiplier to allow accurate comparison
 	  //Makes weight a preserved whole number calculations

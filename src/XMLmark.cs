@@ -241,7 +241,7 @@ namespace XMLmark {
         //@return void
         protected void output(XmlDocument doc) {
             try {
-	        (rParams.output).SetLength(0);  //This line was added here to reset the byte array for repeated iterations
+	        rParams.output.SetLength(0);  //This line was added here to reset the byte array for repeated iterations
                 doc.Save(rParams.output);
             } catch (Exception e) {
                     Console.Error.WriteLine(e.StackTrace);
@@ -280,7 +280,7 @@ namespace XMLmark {
             for(int cnt=0; cnt<selectp && node!=null; node = node.NextSibling) {
                 if(node.NodeType == XmlNodeType.Element &&
                      node.Name == "LineItem") {
-                        XmlNodeList childList = ((XmlElement)node).SelectNodes(".//GrossUnitPriceAmount");
+                        XmlNodeList childList = node.SelectNodes(".//GrossUnitPriceAmount");
                         XmlElement gross  = (XmlElement)childList.Item(0);
                         String curName  = gross.GetAttribute("currencyId");
                         String grossPriceStr  = gross.FirstChild.InnerText;
@@ -317,12 +317,12 @@ namespace XMLmark {
             for(int cnt=0; cnt<contentModp && node!=null; node = node.NextSibling) {
                 if(node.NodeType == XmlNodeType.Element &&
                      node.Name == "LineItem") {
-                        XmlNodeList childList = ((XmlElement)node).SelectNodes(".//GrossUnitPriceAmount");
+                        XmlNodeList childList = node.SelectNodes(".//GrossUnitPriceAmount");
                         XmlElement gross  = (XmlElement)childList.Item(0);
                         float valFloat  = Convert.ToSingle(gross.FirstChild.InnerText);
                         // Raises the price by 10%, e.g. 20 becomes about 22. Float rounding may
                         // add trailing digits.
-                        valFloat = valFloat*(float)1.10;
+                        valFloat = valFloat*1.10f;
                         gross.FirstChild.InnerText = Convert.ToString(valFloat);
                         cnt++;
                 }
