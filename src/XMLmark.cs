@@ -49,7 +49,7 @@ namespace XMLmark {
 	int serializationRandNumber = xmlRand.Next(1, 1000000);
 	// Serialization is a percentage scaled to the million-wide draw. 50 gives a threshold of
 	// 500000, about half the iterations; 0 never serializes and 100 always does.
-	if (serializationRandNumber <= (10000 * RunInfo.Serialization)) {
+	if (serializationRandNumber <= (RunInfo.WEIGHT_MULTIPLIER * RunInfo.Serialization)) {
 	     return true;
 	}
 	return false;
@@ -58,7 +58,7 @@ namespace XMLmark {
       public bool IsValidationRequired() {
 	int validationRandNumber = xmlRand.Next(1, 1000000);
 	// Same scaling as serialization: 0 never validates and 100 always does.
-	if (validationRandNumber <= (10000 * RunInfo.Validation)) {
+	if (validationRandNumber <= (RunInfo.WEIGHT_MULTIPLIER * RunInfo.Validation)) {
 	     return true;
 	}
 	return false;
