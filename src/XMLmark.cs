@@ -215,7 +215,8 @@ namespace XMLmark {
 
                     // If the schema cannot be loaded, the process exits with -1.
                     myschema.Add("http://www.sun.com/schema/spidermarkexpress/sm-inv", schFileName);
-                    ((XmlValidatingReader)reader).ValidationEventHandler += new ValidationEventHandler(ValidationCallBack);                    ((XmlValidatingReader)reader).Schemas.Add(myschema);
+                    ((XmlValidatingReader)reader).ValidationEventHandler += new ValidationEventHandler(ValidationCallBack);
+                    ((XmlValidatingReader)reader).Schemas.Add(myschema);
                 
                 } catch (Exception e) {
                     Console.Error.WriteLine(e.StackTrace);
